@@ -241,9 +241,8 @@ namespace TeachMidDll
                 }
                 else
                 {
-                    // This is a break, not a continue: the first card of any other type ends the
-                    // whole list.
-                    break;
+                    // A card of any other type is skipped; the cards after it are still sent.
+                    continue;
                 }
 
                 //-------------CRC校验码计算

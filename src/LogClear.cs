@@ -46,12 +46,11 @@ namespace TeachMidDll
             {
                 g_log.Info("开始删除历史日志,时间跨度," + iDays + "天前。。。。。。");
 
-                string[] dAllsubDir = Directory.GetDirectories(curFolder + "\\LOG");
+                string[] dAllsubDir = Directory.GetDirectories(Path.Combine(curFolder, "LOG"));
                 for (int i = 0; i < dAllsubDir.Length; i++)
                 {
                     string logFullPath = dAllsubDir[i];
-                    int index = logFullPath.LastIndexOf("\\");
-                    DateTime dt = DateTime.Parse(logFullPath.Substring(index + 1));
+                    DateTime dt = DateTime.Parse(Path.GetFileName(logFullPath));
                     if (DateTime.Now.Subtract(dt).TotalDays > iDays)
                     {
                         try

@@ -72,8 +72,7 @@ namespace TeachMidDll
             sendTime[1] = Convert.ToByte(hexsend.Substring(2, 2), 16);
             sendTime[0] = Convert.ToByte(hexsend.Substring(0, 2), 16);
             Parameters.CurrentState = 0x2b;
-            // The addr argument is ignored; the time is always sent to 0xFF.
-            SetDeviceTime(0xff, sendTime);
+            SetDeviceTime(addr, sendTime);
         }
         /// <summary>
         /// 读取卡的当前时间

@@ -245,9 +245,8 @@ namespace TeachMidDll
                     spReply.Status = item[4];
                     spReply.Index = item.Skip(5).Take(2).ToArray();
                     Array.Reverse(spReply.Index);
-                    // Num is not reversed here, unlike Index and unlike Num in the other parsers,
-                    // so its byte order follows the wire.
                     spReply.Num = item.Skip(7).Take(2).ToArray();
+                    Array.Reverse(spReply.Num);
                     spReply.Check = item[item.Length - 1];
                     return spReply;
                 }

@@ -27,7 +27,7 @@ namespace TeachMidDll
                     {
                         CardsProtocol item = new CardsProtocol();
                         string firstBin = Common.ByteToBin(cardinfo[i].Cmd);
-                        string keyindexbin = Common.BytesToBin(cardinfo[i].KeyIndex);
+                        string keyindexbin = Common.BytesToBin(cardinfo[i].Index);
                         string answer = Common.BytesToBin(cardinfo[i].Answer);                      
                         // The top two bits of the command byte give the card type: 00/01 for a
                         // pad, 10 for a teacher card, 11 for an IC card (which leaves all fields
