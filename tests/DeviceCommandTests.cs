@@ -7,14 +7,6 @@ namespace TeachMidDll.Tests
 {
     public class DeviceCommandTests
     {
-        static byte Check(byte[] frame, int length)
-        {
-            int sum = 0;
-            for (int i = 0; i < length; i++)
-                sum += frame[i];
-            return (byte)(-sum & 0xFF);
-        }
-
         [Fact]
         public void CommandsGoOutAsFramesAndReaderBytesComeBackAsEvents()
         {
@@ -36,11 +28,11 @@ namespace TeachMidDll.Tests
                 byte[] time = pty.Read(9);
                 Assert.Equal(new byte[] { 0x0A, 0x01, 0x06, 0x2B, 0x00 }, time[..5]);
                 Assert.InRange(time[5] | time[6] << 8 | time[7] << 16, before, after);
-                Assert.Equal(Check(time, 8), time[8]);
+                Assert.Equal(Frames.Check(time[..8]), time[8]);
 
                 SpCmdHandler.AddSingleInnerCard(0x01, 0x03, new byte[] { 0x11, 0x22, 0x33, 0x44 });
                 byte[] add = { 0x0A, 0x01, 0x07, 0x3B, 0x03, 0x44, 0x33, 0x22, 0x11, 0x00 };
-                add[9] = Check(add, 9);
+                add[9] = Frames.Check(add[..9]);
                 Assert.Equal(add, pty.Read(10));
 
                 byte[] reply = Frames.Reply(0x01, 0xB2, 0x00);

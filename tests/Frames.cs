@@ -18,8 +18,13 @@ namespace TeachMidDll.Tests
         {
             var frame = new List<byte> { 0x0B, addr, (byte)(body.Length + 2), cmd };
             frame.AddRange(body);
-            frame.Add((byte)(-frame.Sum(b => b) & 0xFF));
+            frame.Add(Check(frame));
             return frame.ToArray();
+        }
+
+        public static byte Check(IEnumerable<byte> bytes)
+        {
+            return (byte)(-bytes.Sum(b => b) & 0xFF);
         }
 
         /// <summary>
