@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stand-in for the answer-clicker reader (base station), a device: not the real reader. It opens
-# a pseudo-terminal pair, links the terminal end as /dev/ttyUSB9 (or the path given second) and
+# a pseudo-terminal pair, links the terminal end as /dev/ttyUSB9 and
 # answers the library's command frames: 0x2B (time sync) with a 0xB2 reply, 0x1A (query cards)
 # with a 0xA1 reply carrying the records of the file given first, each record once.
 import os, signal, sys, tty
@@ -33,10 +33,10 @@ def load(path):
 
 
 def main():
-    if len(sys.argv) < 2:
-        sys.exit("usage: reader.py RECORDS [LINK]")
+    if len(sys.argv) != 2:
+        sys.exit("usage: reader.py RECORDS")
     pending = load(sys.argv[1])
-    link = sys.argv[2] if len(sys.argv) > 2 else "/dev/ttyUSB9"
+    link = "/dev/ttyUSB9"
     master, slave = os.openpty()
     tty.setraw(slave)
     if os.path.lexists(link):
