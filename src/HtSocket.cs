@@ -6,8 +6,8 @@ using System.Net.Sockets;
 namespace TeachMidDll
 {   
     /// <summary>
-    /// Shared table of connected TCP clients keyed by remote endpoint text. Add, Remove and Count
-    /// lock on SyncRoot, but GetItem and callers that enumerate htClient do not take the lock.
+    /// Shared table of connected TCP clients keyed by remote endpoint text. Add, Remove, Count and
+    /// the callers that enumerate htClient lock on SyncRoot; GetItem does not take the lock.
     /// </summary>
     class HtSocket
     {

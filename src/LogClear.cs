@@ -34,8 +34,7 @@ namespace TeachMidDll
          
         /// <summary>
         /// Deletes subfolders of LOG under the current directory whose names parse as dates more
-        /// than 31 days old. A folder name that does not parse throws, and the outer catch then
-        /// ends the whole pass.
+        /// than 31 days old. A folder whose name does not parse as a date is left as it is.
         /// </summary>
         private void ClearOldLogKernel()
         {
@@ -50,8 +49,7 @@ namespace TeachMidDll
                 for (int i = 0; i < dAllsubDir.Length; i++)
                 {
                     string logFullPath = dAllsubDir[i];
-                    DateTime dt = DateTime.Parse(Path.GetFileName(logFullPath));
-                    if (DateTime.Now.Subtract(dt).TotalDays > iDays)
+                    if (DateTime.TryParse(Path.GetFileName(logFullPath), out DateTime dt) && DateTime.Now.Subtract(dt).TotalDays > iDays)
                     {
                         try
                         {

@@ -21,35 +21,44 @@ namespace TeachMidDll
                 string itemdata = ReceverDataQueue.Instance.Remove();
                 if(string.IsNullOrEmpty(itemdata))
                 {
-                    break;
+                    continue;
                 }
                 string messageToSend = transmit.ZK2NL(itemdata);
-                foreach (System.Collections.DictionaryEntry de in HtSocket.Instance.htClient)
+                lock (HtSocket.Instance.htClient.SyncRoot)
                 {
-                    // Enumerates htClient without a lock; a client added or removed during the
-                    // loop makes the enumeration throw.
-                    HtSocket.Instance.GetItem(de.Key.ToString()).ClientSocket.Send(Encoding.ASCII.GetBytes(messageToSend));
+                    foreach (System.Collections.DictionaryEntry de in HtSocket.Instance.htClient)
+                    {
+                        try
+                        {
+                            HtSocket.Instance.GetItem(de.Key.ToString()).ClientSocket.Send(Encoding.ASCII.GetBytes(messageToSend));
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
                 }
             }
         }
 
         /// <summary>
-        /// Any failure, including one client's socket error, is swallowed, and the remaining
-        /// clients get nothing.
+        /// A client whose send fails is skipped; the other clients still get the message.
         /// </summary>
         public static void Send(string msg)
         {
            
-                try
+                lock (HtSocket.Instance.htClient.SyncRoot)
                 {
                     foreach (System.Collections.DictionaryEntry de in HtSocket.Instance.htClient)
                     {
-                        HtSocket.Instance.GetItem(de.Key.ToString()).ClientSocket.Send(Encoding.ASCII.GetBytes(msg));
-                        Common.WriteLog("[Socket Send]:" + msg);
+                        try
+                        {
+                            HtSocket.Instance.GetItem(de.Key.ToString()).ClientSocket.Send(Encoding.ASCII.GetBytes(msg));
+                            Common.WriteLog("[Socket Send]:" + msg);
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
-                }
-                catch (Exception)
-                {
                 }
            
         }

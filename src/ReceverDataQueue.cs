@@ -46,7 +46,7 @@ namespace TeachMidDll
         {
             lock (obj)
             {
-                // Returns null when the queue is empty; Run treats that as the signal to stop.
+                // Returns null when the queue is empty; Run then waits for its next poll.
                 if (recQueue.Count > 0)
                     return recQueue.Dequeue();
                 else

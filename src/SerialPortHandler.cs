@@ -111,7 +111,7 @@ namespace TeachMidDll
             _serialPort.Read(all, 0, count);
             if (ReceiveFromComEvent != null)
             {
-                ReceiveFromComEvent(this, new ReceiveFromComEventArgs { RecStr = Encoding.ASCII.GetString(all), RecStrByte = all });
+                ReceiveFromComEvent(this, new ReceiveFromComEventArgs { RecStr = Encoding.GetEncoding("ISO-8859-1").GetString(all), RecStrByte = all });
             }
 
         }

@@ -342,12 +342,13 @@ namespace TeachMidDll
 
         /// <summary>
         /// Dispatches a single complete frame, head through check byte, on the command byte at
-        /// offset 3. Unknown commands give null.
+        /// offset 3. Unknown commands give null, and so does a frame too short for its parser.
         /// </summary>
         public static SpReply AnalyseCmdReply(byte[] item)
         {
             //item包括帧头帧尾按区域检验后的
-
+            try
+            {
                 byte cmd = item[3];
                 SpReply spReply = null;
                 switch (cmd)
@@ -386,6 +387,11 @@ namespace TeachMidDll
                         break;
                 }
                 return spReply;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         /// <summary>
@@ -421,6 +427,9 @@ namespace TeachMidDll
                 IndexNext = 0;
                 for (int i = 0; i < HeadIndex.Count; i++)
                 {
+                    // A head value inside a frame already parsed is part of that frame.
+                    if (HeadIndex[i] < IndexNext)
+                        continue;
                     // For example, with a head at index 3 and a length byte of 8 at index 5, the
                     // check byte sits at index 13 and the frame copied out is indexes 3..13, 11
                     // bytes.
@@ -430,9 +439,8 @@ namespace TeachMidDll
                         int IndexLenend = indexLenbegin + Convert.ToInt32(ReceiveArray[indexLenbegin]);
                         if (ReceiveArray.Count > IndexLenend)
                         {
-                            // Because every byte equal to the head value is treated as a possible
-                            // frame start, a head value that appears inside a payload can also be
-                            // tried as a frame. Only the check comparison filters these out.
+                            // A head value that appears in bytes not yet parsed can also be tried
+                            // as a frame. Only the check comparison filters these out.
                             byte[] crebuff = new byte[IndexLenend + 1 - HeadIndex[i]];
                             ReceiveArray.CopyTo(HeadIndex[i], crebuff, 0, IndexLenend + 1 - HeadIndex[i]);
 
@@ -442,15 +450,15 @@ namespace TeachMidDll
                             {
                                 //解析的指令加入
                                 SpReply spReply = AnalyseCmdReply(crebuff);
-                                // AnalyseCmdReply can return null for an unknown command or a
-                                // parser mismatch, so this list may contain null entries.
+                                // AnalyseCmdReply can return null for an unknown command, a
+                                // parser mismatch or a short frame, so this list may contain null
+                                // entries.
                                 analyItem.SpReplyItemList.Add(spReply);
-
+                                // IndexNext only advances past frames that pass the check. An
+                                // incomplete frame at the tail is kept for the next call, so its
+                                // bytes can be joined by later data.
+                                IndexNext = IndexLenend + 1;
                             }
-                            // IndexNext only advances past complete frames. An incomplete frame at
-                            // the tail is kept for the next call, so its bytes can be joined by
-                            // later data.
-                            IndexNext = IndexLenend + 1;
                         }
                         else
                         {//数据不完整
@@ -463,9 +471,9 @@ namespace TeachMidDll
                 //如果报文第一个查询到的HEAD就是同属的也无影响！！且仅处理一次
                 if (HeadIndex.Count > 0)
                 {
-                    // Everything before the end of the last complete frame is dropped, including
-                    // bytes that failed the check. When no frame completed, IndexNext is 0 and
-                    // nothing is removed.
+                    // Everything before the end of the last frame that passed the check is
+                    // dropped, including bytes that failed the check before it. When no frame
+                    // passed, IndexNext is 0 and nothing is removed.
                     ReceiveArray.RemoveRange(0, IndexNext);
                     analyItem.RecArray = ReceiveArray;
                 }

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
+using System.Globalization;
 
 namespace TeachMidDll
 {
@@ -317,9 +318,11 @@ namespace TeachMidDll
                                         // The low nibble of AnswerType is the number of digits
                                         // before the decimal point. For example, "123" with 0001
                                         // gives 1.23, and with 0000 gives 123. If the digit string
-                                        // is shorter than this count, Substring throws, and the
-                                        // catch drops the rest of the reply.
+                                        // is empty or shorter than this count, the card gets no
+                                        // answer, and the cards after it are still read.
                                         string AnswerData = AnswerType.Substring(4, 4);
+                                        if (num.Length == 0 || num.Length < Convert.ToInt32(AnswerData, 2))
+                                            break;
                                         switch (AnswerData)
                                         {
                                             case "0000"://整数、不存在小数点
@@ -327,22 +330,21 @@ namespace TeachMidDll
                                                 break;
                                             case "0001":
                                                 string t = num.Substring(0, 1) + "." + num.Substring(1, num.Length - 1);
-                                                // float.Parse uses the current culture, so the "."
-                                                // inserted here only parses where the decimal
-                                                // separator is a dot.
-                                                cardPro.answerresult = float.Parse(t).ToString();
+                                                // float.Parse reads the "." inserted here as the
+                                                // decimal point whatever the current culture.
+                                                cardPro.answerresult = float.Parse(t, CultureInfo.InvariantCulture).ToString();
                                                 break;
                                             case "0010":
-                                                cardPro.answerresult = float.Parse(num.Substring(0, 2) + "." + num.Substring(2, num.Length - 2)).ToString();
+                                                cardPro.answerresult = float.Parse(num.Substring(0, 2) + "." + num.Substring(2, num.Length - 2), CultureInfo.InvariantCulture).ToString();
                                                 break;
                                             case "0011":
-                                                cardPro.answerresult = float.Parse(num.Substring(0, 3) + "." + num.Substring(3, num.Length - 3)).ToString();
+                                                cardPro.answerresult = float.Parse(num.Substring(0, 3) + "." + num.Substring(3, num.Length - 3), CultureInfo.InvariantCulture).ToString();
                                                 break;
                                             case "0100":
-                                                cardPro.answerresult = float.Parse(num.Substring(0, 4) + "." + num.Substring(4, num.Length - 4)).ToString();
+                                                cardPro.answerresult = float.Parse(num.Substring(0, 4) + "." + num.Substring(4, num.Length - 4), CultureInfo.InvariantCulture).ToString();
                                                 break;
                                             case "0101":
-                                                cardPro.answerresult = float.Parse(num.Substring(0, 5) + "." + num.Substring(5, num.Length - 5)).ToString();
+                                                cardPro.answerresult = float.Parse(num.Substring(0, 5) + "." + num.Substring(5, num.Length - 5), CultureInfo.InvariantCulture).ToString();
                                                 break;
                                         }
                                         break;

@@ -67,6 +67,8 @@ namespace TeachMidDll
 
     public class Transfer
     {
+        static Random random = new Random();
+
         public string byteToHexStr(byte[] bytes)
         {
             string returnStr = "";
@@ -81,13 +83,12 @@ namespace TeachMidDll
         }
 
         /// <summary>
-        /// Reads a 14-byte frame from the ASCII bytes of a string. Characters above 0x7F turn into
-        /// '?', so binary frame bytes do not pass through unchanged, and a string shorter than 14
-        /// characters throws.
+        /// Reads a 14-byte frame from a string that holds one frame byte a character (ISO-8859-1),
+        /// so bytes above 0x7F pass through unchanged; a string shorter than 14 characters throws.
         /// </summary>
         public string ZK2NL(string item)
         {
-            byte[] itemArray = Encoding.ASCII.GetBytes(item);
+            byte[] itemArray = Encoding.GetEncoding("ISO-8859-1").GetBytes(item);
             SolvonexProtocol zkpro = new SolvonexProtocol();
             zkpro.Head = itemArray[0];
             Array.Copy(itemArray, 1, zkpro.ReaceverAddr, 0, 2);
@@ -103,11 +104,10 @@ namespace TeachMidDll
 
         public string ZK2NL(SolvonexProtocol item)
         {
-            Random random = new Random();
             ZenroVexProtocol nlpro = new ZenroVexProtocol();
             nlpro.Head = "RTE";
-            // Random.Next with an upper bound of 9999 excludes 9999. Each call creates a new
-            // Random, so calls close together can repeat the same number.
+            // Random.Next with an upper bound of 9999 excludes 9999. All calls share one Random,
+            // so calls close together do not repeat its seed.
             nlpro.OrderNum = random.Next(0, 9999).ToString().PadLeft(4, '0');
             nlpro.Vsn = "1";
             // The address bytes are read as a big-endian hex number, printed in decimal and

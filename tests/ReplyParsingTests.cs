@@ -25,16 +25,29 @@ namespace TeachMidDll.Tests
         [Fact]
         public void AnalyseItemReplyKeepsAnIncompleteTailForTheNextBytes()
         {
-            byte[] first = Frames.Reply(0x01, 0xB2, 0x00);
+            // The time in the first frame holds the head value 0x0B, with 0x03 two bytes on.
+            byte[] first = Frames.Reply(0x01, 0xA2, 0x00, 0x0B, 0x00, 0x03);
             byte[] second = Frames.Reply(0x01, 0xB5, 0x00);
 
             AnalyItem result = SpCmdReplyHandler.AnalyseItemReply(new ArrayList(first.Concat(second.Take(3)).ToArray()));
-            Assert.Equal(0xB2, Assert.Single(result.SpReplyItemList).Cmd);
+            Assert.Equal(0xA2, Assert.Single(result.SpReplyItemList).Cmd);
             Assert.Equal(second.Take(3), result.RecArray.Cast<byte>());
 
             result.RecArray.AddRange(second.Skip(3).ToArray());
             result = SpCmdReplyHandler.AnalyseItemReply(result.RecArray);
             Assert.Equal(0xB5, Assert.Single(result.SpReplyItemList).Cmd);
+            Assert.Empty(result.RecArray);
+        }
+
+        [Fact]
+        public void AnalyseItemReplyGivesNullForAFrameTooShortForItsParserAndGoesOn()
+        {
+            byte[] shortStatus = Frames.Reply(0x01, 0xC9, 0x00);
+            byte[] good = Frames.Reply(0x01, 0xB2, 0x00);
+
+            AnalyItem result = SpCmdReplyHandler.AnalyseItemReply(new ArrayList(shortStatus.Concat(good).ToArray()));
+
+            Assert.Equal(new byte?[] { null, 0xB2 }, result.SpReplyItemList.Select(r => r?.Cmd));
             Assert.Empty(result.RecArray);
         }
 

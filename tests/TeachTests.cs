@@ -13,6 +13,7 @@ namespace TeachMidDll.Tests
             BusinessHandler.ReceiveArray = new ArrayList();
             Teach.getlist();
             byte[] first = Frames.Cards(
+                Frames.Record(104, 0x00, 5, 0x32, 0x5FFFFF),  // numeric, one digit for two before the point: no answer
                 Frames.Record(101, 0x00, 1, 0x10, 0x000001),  // true/false, 01: true
                 Frames.Record(102, 0x00, 2, 0x20, 0x000005),  // multiple choice, bits 0 and 2: A and C
                 Frames.Record(103, 0x00, 3, 0x31, 0x123FFF)); // numeric, one digit before the point
