@@ -46,25 +46,25 @@ namespace TeachMidDll
                 // as open or are ignored.
                 switch (spReply.Cmd)
                 {
-                    case 0xA1:
+                    case (byte)CmdEnum.QueryCardsRep:
                         Parameters.IsOpenPort = true;
                         MainEnter(spReply);
                         break;
-                    case 0xA2:
+                    case (byte)CmdEnum.QueryDeviceCurrentTimeRep:
                         Parameters.IsOpenPort = true;
                         break;
-                    case 0xB3:
+                    case (byte)CmdEnum.AddSingleInnerCardRep:
                     case 0xB4:
-                    case 0xB5:
+                    case (byte)CmdEnum.ClearAllCardsRep:
                     case 0xB6:
-                    case 0xB7:
-                    case 0xB8:
-                    case 0xC9:
+                    case (byte)CmdEnum.SetWorkModeRep:
+                    case (byte)CmdEnum.SetDeviceNewAddrRep:
+                    case (byte)CmdEnum.QueryDeviceStatusRep:
                         break;
-                    case 0xB2:
+                    case (byte)CmdEnum.SetDeviceTimesRep:
                         Parameters.IsOpenPort = true;
                         break;
-                    case 0xF5:
+                    case (byte)CmdEnum.AutoGetConfigureRep:
                         Parameters.IsOpenPort = true;
                         // A 0xF5 reply answers with a time sync sent to address 0xFF.
                         SpCmdHandler.SetDeviceTime(0xFF);
@@ -98,25 +98,25 @@ namespace TeachMidDll
                 if (spReply == null) continue;
                 switch (spReply.Cmd)
                 {
-                    case 0xA1:
+                    case (byte)CmdEnum.QueryCardsRep:
                         Parameters.IsOpenPort = true;
                         MainEnter_2(spReply);
                         break;
-                    case 0xA2:
+                    case (byte)CmdEnum.QueryDeviceCurrentTimeRep:
                         Parameters.IsOpenPort = true;
                         break;
-                    case 0xB3:
+                    case (byte)CmdEnum.AddSingleInnerCardRep:
                     case 0xB4:
-                    case 0xB5:
+                    case (byte)CmdEnum.ClearAllCardsRep:
                     case 0xB6:
-                    case 0xB7:
-                    case 0xB8:
-                    case 0xC9:
+                    case (byte)CmdEnum.SetWorkModeRep:
+                    case (byte)CmdEnum.SetDeviceNewAddrRep:
+                    case (byte)CmdEnum.QueryDeviceStatusRep:
                         break;
-                    case 0xB2:
+                    case (byte)CmdEnum.SetDeviceTimesRep:
                         Parameters.IsOpenPort = true;
                         break;
-                    case 0xF5:
+                    case (byte)CmdEnum.AutoGetConfigureRep:
                         Parameters.IsOpenPort = true;
                         SpCmdHandler.SetDeviceTime(0xFF);
                         Parameters.IsOpenPort = true;
@@ -135,7 +135,7 @@ namespace TeachMidDll
         {
             switch (spReply.Cmd)
             {
-                case 0xA1:
+                case (byte)CmdEnum.QueryCardsRep:
 
                     try
                     {
@@ -176,7 +176,7 @@ namespace TeachMidDll
         {
             switch (spReply.Cmd)
             {
-                case 0xA1:
+                case (byte)CmdEnum.QueryCardsRep:
 
                     try
                     {

@@ -79,19 +79,19 @@ namespace TeachMidDll
         {
 
             return new Dictionary<byte, byte> { 
-                                                    { 0x9c, 0xC9 }, //查询状态
+                                                    { (byte)CmdEnum.QueryDeviceStatus, (byte)CmdEnum.QueryDeviceStatusRep }, //查询状态
 
-                                                    {0x7b, 0Xb7 }, //配置工作模式
+                                                    { (byte)CmdEnum.SetWorkMode, (byte)CmdEnum.SetWorkModeRep }, //配置工作模式
 
 
-                                                    {0x8b, 0Xb8 },
+                                                    { (byte)CmdEnum.SetDeviceNewAddr, (byte)CmdEnum.SetDeviceNewAddrRep },
 
-                                                    { 0x1a, 0Xa1 },//查询刷卡数据
-                                                    { 0x2a, 0Xa2},
-                                                    { 0x2b, 0Xb2},//设备校时
-                                                    { 0x3a, 0Xa3},
-                                                    { 0x3b, 0Xb3},
-                                                    { 0x5b, 0Xb5},
+                                                    { (byte)CmdEnum.QueryCards, (byte)CmdEnum.QueryCardsRep },//查询刷卡数据
+                                                    { (byte)CmdEnum.QueryDeviceCurrentTime, (byte)CmdEnum.QueryDeviceCurrentTimeRep },
+                                                    { (byte)CmdEnum.SetDeviceTimes, (byte)CmdEnum.SetDeviceTimesRep },//设备校时
+                                                    { (byte)CmdEnum.QueryInnerCards, (byte)CmdEnum.QueryInnerCardsRep },
+                                                    { (byte)CmdEnum.AddSingleInnerCard, (byte)CmdEnum.AddSingleInnerCardRep },
+                                                    { (byte)CmdEnum.ClearAllCards, (byte)CmdEnum.ClearAllCardsRep },
                                                 
                                                 };
         }

@@ -13,7 +13,7 @@ namespace TeachMidDll
  
             // Frame layout: 0x0A, address, length (the count of the command byte, the data bytes
             // and the checksum), command, data, then the ComCrc checksum in the last byte.
-            byte[] cmds = new byte[] { 0x0A, addr, 0x02, 0x9c, 0x00 };
+            byte[] cmds = new byte[] { 0x0A, addr, 0x02, (byte)CmdEnum.QueryDeviceStatus, 0x00 };
  
             cmds[cmds.Length - 1] = Common.ComCrc(cmds);
 
@@ -27,7 +27,7 @@ namespace TeachMidDll
         /// </summary>
         public static void QueryCards(byte addr)
         {
-            byte[] cmds = new byte[] { 0x0A, addr, 0x02, 0x1A, 0x00 };
+            byte[] cmds = new byte[] { 0x0A, addr, 0x02, (byte)CmdEnum.QueryCards, 0x00 };
             cmds[cmds.Length - 1] = Common.ComCrc(cmds);
             SerialPortHandler.Instance.SendToPort(cmds);
         }
@@ -39,7 +39,7 @@ namespace TeachMidDll
         public static void SetDeviceNewAddr(byte addr, byte deviceid)
         {
 
-            byte[] cmds = new byte[] { 0x0A, addr, 0x03, 0x8B, deviceid, 0x00 }; 
+            byte[] cmds = new byte[] { 0x0A, addr, 0x03, (byte)CmdEnum.SetDeviceNewAddr, deviceid, 0x00 }; 
             cmds[cmds.Length - 1] = Common.ComCrc(cmds);
             SerialPortHandler.Instance.SendToPort(cmds);
         }
@@ -51,7 +51,7 @@ namespace TeachMidDll
         public static void SetDeviceTime(byte addr, byte[] times)
         {
             // The times bytes are written in reverse order, so times[2] is sent first.
-            byte[] cmds = new byte[] { 0x0A, addr, 0x06, 0x2B, 0x00, times[2], times[1], times[0], 0x00 }; 
+            byte[] cmds = new byte[] { 0x0A, addr, 0x06, (byte)CmdEnum.SetDeviceTimes, 0x00, times[2], times[1], times[0], 0x00 }; 
             cmds[cmds.Length - 1] = Common.ComCrc(cmds); 
             SerialPortHandler.Instance.SendToPort(cmds);
         }
@@ -71,7 +71,7 @@ namespace TeachMidDll
             sendTime[2] = Convert.ToByte(hexsend.Substring(4, 2), 16);
             sendTime[1] = Convert.ToByte(hexsend.Substring(2, 2), 16);
             sendTime[0] = Convert.ToByte(hexsend.Substring(0, 2), 16);
-            Parameters.CurrentState = 0x2b;
+            Parameters.CurrentState = (byte)CmdEnum.SetDeviceTimes;
             SetDeviceTime(addr, sendTime);
         }
         /// <summary>
@@ -80,7 +80,7 @@ namespace TeachMidDll
         /// <returns></returns>
         public static void QueryDeviceCurrentTime(byte addr)
         {
-            byte[] cmds = new byte[] { 0x0A, addr, 0x02, 0x2A, 0x00 }; 
+            byte[] cmds = new byte[] { 0x0A, addr, 0x02, (byte)CmdEnum.QueryDeviceCurrentTime, 0x00 }; 
             cmds[cmds.Length - 1] = Common.ComCrc(cmds); 
             SerialPortHandler.Instance.SendToPort(cmds);
         }
@@ -105,7 +105,7 @@ namespace TeachMidDll
         {
             // The two-byte card index is sent low byte first, because cardindex[1] comes before
             // cardindex[0].
-            byte[] cmds = new byte[] { 0x0A, addr, 0x05, 0x3A, type, cardindex[1], cardindex[0], 0x00 };
+            byte[] cmds = new byte[] { 0x0A, addr, 0x05, (byte)CmdEnum.QueryInnerCards, type, cardindex[1], cardindex[0], 0x00 };
             cmds[cmds.Length - 1] = Common.ComCrc(cmds);
             SerialPortHandler.Instance.SendToPort(cmds);
         }
@@ -115,7 +115,7 @@ namespace TeachMidDll
         public static void AddSingleInnerCard(byte addr, byte type, byte[] tid)
         {
             // The four-byte tid is sent in reverse order.
-            byte[] cmds = new byte[] { 0x0A, addr, 0x07, 0x3B, type, tid[3], tid[2], tid[1], tid[0], 0x00 };
+            byte[] cmds = new byte[] { 0x0A, addr, 0x07, (byte)CmdEnum.AddSingleInnerCard, type, tid[3], tid[2], tid[1], tid[0], 0x00 };
             cmds[cmds.Length - 1] = Common.ComCrc(cmds);
             SerialPortHandler.Instance.SendToPort(cmds);
         }
@@ -125,7 +125,7 @@ namespace TeachMidDll
         /// </summary>
         public static void ClearAllCards(byte addr)
         {
-            byte[] cmds = new byte[] { 0x0A, addr, 0x02, 0x5B, 0x00 };
+            byte[] cmds = new byte[] { 0x0A, addr, 0x02, (byte)CmdEnum.ClearAllCards, 0x00 };
             cmds[cmds.Length - 1] = Common.ComCrc(cmds);
             SerialPortHandler.Instance.SendToPort(cmds);
         }
@@ -135,7 +135,7 @@ namespace TeachMidDll
         /// </summary>
         public static void SetWorkMode(byte addr, byte mode, byte[] paras)
         {
-            byte[] cmds = new byte[] { 0x0A, addr, 0x07, 0x7B, mode, paras[3], paras[2], paras[1], paras[0], 0x00 };
+            byte[] cmds = new byte[] { 0x0A, addr, 0x07, (byte)CmdEnum.SetWorkMode, mode, paras[3], paras[2], paras[1], paras[0], 0x00 };
             cmds[cmds.Length - 1] = Common.ComCrc(cmds);
             SerialPortHandler.Instance.SendToPort(cmds);
         }

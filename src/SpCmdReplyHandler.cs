@@ -16,7 +16,7 @@ namespace TeachMidDll
         {
             SpReply spReply = null;
             byte check = Common.ComCrc(item);
-            if (item[3] == 0xc9 && check==item[item.Length-1])
+            if (item[3] == (byte)CmdEnum.QueryDeviceStatusRep && check==item[item.Length-1])
             {
                 spReply = new SpReply();
 
@@ -50,7 +50,7 @@ namespace TeachMidDll
         {
             SpReply spReply = null;
             byte check = Common.ComCrc(item);
-            if (item[3] == 0xb7 && check==item[item.Length-1])
+            if (item[3] == (byte)CmdEnum.SetWorkModeRep && check==item[item.Length-1])
             {
                 spReply = new SpReply();
 
@@ -69,7 +69,7 @@ namespace TeachMidDll
         {
             SpReply spReply = null;
             byte check = Common.ComCrc(item);
-            if (item[3] == 0xb8 && check == item[item.Length - 1])
+            if (item[3] == (byte)CmdEnum.SetDeviceNewAddrRep && check == item[item.Length - 1])
             {
                 spReply = new SpReply();
 
@@ -93,7 +93,7 @@ namespace TeachMidDll
         {
             SpReply spReply = null;
             byte check = Common.ComCrc(item);
-            if (item[3] == 0xa1 && check == item[item.Length - 1])
+            if (item[3] == (byte)CmdEnum.QueryCardsRep && check == item[item.Length - 1])
             {
                 spReply = new SpReply();
 
@@ -117,7 +117,7 @@ namespace TeachMidDll
         {
             SpReply spReply = null;
             byte check = Common.ComCrc(item);
-            if (item[3] == 0xa2 && check == item[item.Length - 1])
+            if (item[3] == (byte)CmdEnum.QueryDeviceCurrentTimeRep && check == item[item.Length - 1])
             {
                 spReply = new SpReply();
 
@@ -145,7 +145,7 @@ namespace TeachMidDll
         {
             SpReply spReply = null;
             byte check = Common.ComCrc(item);
-            if (item[3] == 0xb2 && check == item[item.Length - 1])
+            if (item[3] == (byte)CmdEnum.SetDeviceTimesRep && check == item[item.Length - 1])
             {
                 spReply = new SpReply();
 
@@ -170,7 +170,7 @@ namespace TeachMidDll
             {
                 SpReply spReply = null;
                 byte check = Common.ComCrc(item);
-                if (item[3] == 0xb2 && check == item[item.Length - 1])
+                if (item[3] == (byte)CmdEnum.SetDeviceTimesRep && check == item[item.Length - 1])
                 {
                     spReply = new SpReply();
 
@@ -200,7 +200,7 @@ namespace TeachMidDll
             {
                 SpReply spReply = null;
                 byte check = Common.ComCrc(item);
-                if (item[3] == 0xa3 && check == item[item.Length - 1])
+                if (item[3] == (byte)CmdEnum.QueryInnerCardsRep && check == item[item.Length - 1])
                 {
                     spReply = new SpReply();
 
@@ -234,7 +234,7 @@ namespace TeachMidDll
             {
                 SpReply spReply = null;
                 byte check = Common.ComCrc(item);
-                if (item[3] == 0xb3 && check == item[item.Length - 1])
+                if (item[3] == (byte)CmdEnum.AddSingleInnerCardRep && check == item[item.Length - 1])
                 {
                     spReply = new SpReply();
 
@@ -264,7 +264,7 @@ namespace TeachMidDll
             {
                 SpReply spReply = null;
                 byte check = Common.ComCrc(item);
-                if (item[3] == 0xb5 && check == item[item.Length - 1])
+                if (item[3] == (byte)CmdEnum.ClearAllCardsRep && check == item[item.Length - 1])
                 {
                     spReply = new SpReply();
 
@@ -294,7 +294,7 @@ namespace TeachMidDll
             {
                 SpReply spReply = null;
                 byte check = Common.ComCrc(item);
-                if (item[3] == 0xb5 && check == item[item.Length - 1])
+                if (item[3] == (byte)CmdEnum.ClearAllCardsRep && check == item[item.Length - 1])
                 {
                     spReply = new SpReply();
 
@@ -320,7 +320,7 @@ namespace TeachMidDll
             {
                 SpReply spReply = null;
                 byte check = Common.ComCrc(item);
-                if (item[3] == 0xf5 && check == item[item.Length - 1])
+                if (item[3] == (byte)CmdEnum.AutoGetConfigureRep && check == item[item.Length - 1])
                 {
                     spReply = new SpReply();
 
@@ -353,34 +353,34 @@ namespace TeachMidDll
                 SpReply spReply = null;
                 switch (cmd)
                 {
-                    case 0xc9:
+                    case (byte)CmdEnum.QueryDeviceStatusRep:
                         spReply = QueryDeviceStatusReply(item);
                         break;
-                    case 0xb7:
+                    case (byte)CmdEnum.SetWorkModeRep:
                         spReply = SetWorkModeReply(item);
                         break;
-                    case 0xb8:
+                    case (byte)CmdEnum.SetDeviceNewAddrRep:
                         spReply = SetDeviceNewAddrReply(item);
                         break;
-                    case 0xa1:
+                    case (byte)CmdEnum.QueryCardsRep:
                         spReply = QueryCardsReply(item);
                         break;
-                    case 0xa2:
+                    case (byte)CmdEnum.QueryDeviceCurrentTimeRep:
                         spReply = QueryDeviceCurrentTimeReply(item);
                         break;
-                    case 0xb2:
+                    case (byte)CmdEnum.SetDeviceTimesRep:
                         spReply = SetDeviceTimeReply(item);
                         break;
-                    case 0xa3:
+                    case (byte)CmdEnum.QueryInnerCardsRep:
                         spReply = QueryInnerCardsReply(item);
                         break;
-                    case 0xb3:
+                    case (byte)CmdEnum.AddSingleInnerCardRep:
                         spReply = AddSingleInnerCardReply(item);
                         break;
-                    case 0xb5:
+                    case (byte)CmdEnum.ClearAllCardsRep:
                         spReply = ClearAllCardsReply(item);
                         break;
-                    case 0xf5:
+                    case (byte)CmdEnum.AutoGetConfigureRep:
                         spReply = AutoGetConfigReply(item);
                         break;
                     default:
