@@ -92,7 +92,7 @@ namespace TeachMidDll
 
         public static string ByteToBin(byte item)
         {
-            return string.Empty + Convert.ToString(item, 2).PadLeft(8, '0');
+            return Convert.ToString(item, 2).PadLeft(8, '0');
         }
 
     }

@@ -13,7 +13,7 @@ namespace TeachMidDll
         //串口操作
         #region 串口操作
 
-        static System.Threading.Thread th = null;
+        static Thread th = null;
 
         //解析的输出数据
         static List<CardsProtocol> liscard = new List<CardsProtocol>();//标签数据
@@ -40,8 +40,8 @@ namespace TeachMidDll
                 // Reset first so that a flag left from an earlier session cannot make the first
                 // port look good.
                 Parameters.IsOpenPort = false;
-                System.Collections.Generic.List<string> openList = new System.Collections.Generic.List<string>();
-                int count = System.IO.Ports.SerialPort.GetPortNames().Count();
+                List<string> openList = new List<string>();
+                int count = SerialPort.GetPortNames().Count();
                 for (int i = 0; i < count; i++)
                 {
                     openList.Add(SerialPort.GetPortNames()[i]);
@@ -53,7 +53,7 @@ namespace TeachMidDll
                     if (portname != null)
                     {
                         //检测并开启串口检查成功；若不成功告知客户端，若多串口需hold状态
-                        bool success = OpenComMethod(portname.ToString());
+                        bool success = OpenComMethod(portname);
                         if (success)
                         {
                             //广播设置时间   无返回值
@@ -66,7 +66,7 @@ namespace TeachMidDll
                             }
                             else//无设备则关闭串口
                             {
-                                close(portname.ToString());
+                                close(portname);
                                 Thread.Sleep(10);
                             }
 
@@ -97,7 +97,7 @@ namespace TeachMidDll
             {
                 BoolStopRun = false;//暂停循环发送命令false
                 //串口参数
-                int baudrate = Convert.ToInt32(19200);
+                int baudrate = 19200;
 
                 // The baud rate is fixed at 19200, and the single SerialPortHandler instance is
                 // re-initialised for each candidate port.
@@ -309,12 +309,12 @@ namespace TeachMidDll
                                         // shorten the string. For example, nibbles 1,2,3,F,F,F
                                         // give "123".
                                         string num = "";
-                                        num = Convert.ToInt64(Answer.Substring(0, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(0, 4), 2).ToString() : num ?? "";
-                                        num = Convert.ToInt64(Answer.Substring(4, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(4, 4), 2).ToString() : num ?? "";
-                                        num = Convert.ToInt64(Answer.Substring(8, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(8, 4), 2).ToString() : num ?? "";
-                                        num = Convert.ToInt64(Answer.Substring(12, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(12, 4), 2).ToString() : num ?? "";
-                                        num = Convert.ToInt64(Answer.Substring(16, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(16, 4), 2).ToString() : num ?? "";
-                                        num = Convert.ToInt64(Answer.Substring(20, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(20, 4), 2).ToString() : num ?? "";
+                                        num = Convert.ToInt64(Answer.Substring(0, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(0, 4), 2).ToString() : num;
+                                        num = Convert.ToInt64(Answer.Substring(4, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(4, 4), 2).ToString() : num;
+                                        num = Convert.ToInt64(Answer.Substring(8, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(8, 4), 2).ToString() : num;
+                                        num = Convert.ToInt64(Answer.Substring(12, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(12, 4), 2).ToString() : num;
+                                        num = Convert.ToInt64(Answer.Substring(16, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(16, 4), 2).ToString() : num;
+                                        num = Convert.ToInt64(Answer.Substring(20, 4), 2) <= 9 ? num + Convert.ToInt64(Answer.Substring(20, 4), 2).ToString() : num;
                                         // The low nibble of AnswerType is the number of digits
                                         // before the decimal point. For example, "123" with 0001
                                         // gives 1.23, and with 0000 gives 123. If the digit string
@@ -329,10 +329,9 @@ namespace TeachMidDll
                                                 cardPro.answerresult = Convert.ToInt64(num, 10).ToString();
                                                 break;
                                             case "0001":
-                                                string t = num.Substring(0, 1) + "." + num.Substring(1, num.Length - 1);
                                                 // float.Parse reads the "." inserted here as the
                                                 // decimal point whatever the current culture.
-                                                cardPro.answerresult = float.Parse(t, CultureInfo.InvariantCulture).ToString();
+                                                cardPro.answerresult = float.Parse(num.Substring(0, 1) + "." + num.Substring(1, num.Length - 1), CultureInfo.InvariantCulture).ToString();
                                                 break;
                                             case "0010":
                                                 cardPro.answerresult = float.Parse(num.Substring(0, 2) + "." + num.Substring(2, num.Length - 2), CultureInfo.InvariantCulture).ToString();
@@ -375,7 +374,7 @@ namespace TeachMidDll
             lock (liscard)//线程锁，防止异步添加时报错
             {
                 //所有字段相同则表示相同
-                List<CardsProtocol> cards = liscard.GroupBy(CardsProtocol => new { CardsProtocol.id, CardsProtocol.answernum, CardsProtocol.answerType, CardsProtocol.answernumSeq, CardsProtocol.answerresult, CardsProtocol.answerresultSeq,CardsProtocol.cardtype,CardsProtocol.keyvalue,CardsProtocol.cardcmd,CardsProtocol.upTime})
+                List<CardsProtocol> cards = liscard.GroupBy(card => new { card.id, card.answernum, card.answerType, card.answernumSeq, card.answerresult, card.answerresultSeq,card.cardtype,card.keyvalue,card.cardcmd,card.upTime})
                     .Select(g => g.FirstOrDefault()).Distinct().ToList();
                 foreach (var item in cards)
                 {

@@ -113,12 +113,12 @@ namespace TeachMidDll
             // The address bytes are read as a big-endian hex number, printed in decimal and
             // right-padded to 18 characters. For example, {0x01,0x02} becomes "258" followed by 15
             // spaces.
-            nlpro.ReceverId = (Convert.ToInt64(byteToHexStr(item.ReaceverAddr), 16)).ToString().PadRight(18, ' ');
+            nlpro.ReceverId = Convert.ToInt64(byteToHexStr(item.ReaceverAddr), 16).ToString().PadRight(18, ' ');
             nlpro.ContentLength = "0023";
             nlpro.CmdNum = item.CmdNum.ToString().PadLeft(2, '0');
             // The content is 10 + 3 + 8 = 21 characters: the card number, the question number and
             // the answer value, each in decimal and zero-padded.
-            nlpro.ContentDetail = (Convert.ToInt64(byteToHexStr(item.CardNum), 16)).ToString().PadLeft(10, '0') + Convert.ToInt64(item.QuestionNum).ToString().PadLeft(3, '0') + (Convert.ToInt64(byteToHexStr(item.Answer), 16)).ToString().PadLeft(8, '0');
+            nlpro.ContentDetail = Convert.ToInt64(byteToHexStr(item.CardNum), 16).ToString().PadLeft(10, '0') + item.QuestionNum.ToString().PadLeft(3, '0') + Convert.ToInt64(byteToHexStr(item.Answer), 16).ToString().PadLeft(8, '0');
             StringBuilder sb = new StringBuilder();
             sb.Append(nlpro.Head);
             sb.Append(nlpro.OrderNum);

@@ -18,7 +18,7 @@ namespace TeachMidDll
                 returnMessage.Head = "RTE";
                 returnMessage.Vsn = Parameters.ZenroVexVsn;
                 // The reader address is sent as a decimal string left-aligned in 18 characters.
-                returnMessage.ReceverId = Convert.ToInt32(spReply.Addr).ToString().PadRight(18, ' ');
+                returnMessage.ReceverId = spReply.Addr.ToString().PadRight(18, ' ');
                 List<CardsProtocol> templist = new List<CardsProtocol>();
                 List<TidInfo> cardinfo = SpCmdReplyHandler.AnalyData(spReply);
                 for (int i = 0; i < cardinfo.Count; i++)
