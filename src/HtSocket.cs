@@ -16,13 +16,13 @@ namespace TeachMidDll
         private HtSocket()
         {   
         }
-        public void Add( string key, SocketToken duplexSaea)
+        public void Add( string key, SocketToken token)
         {
             lock (htClient.SyncRoot)
             {
                 // Using the indexer means a repeated key replaces the stored token instead of
                 // throwing.
-                htClient[key] = duplexSaea;
+                htClient[key] = token;
             }
         }
 

@@ -13,8 +13,6 @@ namespace TeachMidDll
         Logger m_log = NLog.LogManager.GetLogger("A001");
         Socket sck;
 
-        private Thread thread;
-
         public event ReceiveEventHandler ReceiveEvent; //接收事件
         public void Start(string serverIp, string serverPort)
         {
@@ -57,7 +55,6 @@ namespace TeachMidDll
         public void ReceiveMsg(object socket)
         {
             Socket clientSocket = socket as Socket;
-            String recvStr = string.Empty;
 
             // The receive buffer size comes from the RecBuffer setting (default 2048). A
             // non-numeric value makes this throw on the client thread.
@@ -95,12 +92,12 @@ namespace TeachMidDll
                 }
                 // Each chunk is decoded as ASCII on its own; a message split across two reads is
                 // raised as two separate events.
-                String recvStr1 = Encoding.ASCII.GetString(buff, 0, rs);              
-                m_log.Info("[Socket receive msg] " + recvStr1 + Environment.NewLine);              
+                String recvStr = Encoding.ASCII.GetString(buff, 0, rs);              
+                m_log.Info("[Socket receive msg] " + recvStr + Environment.NewLine);              
                 if (ReceiveEvent != null)
                 {
                     ReceiveEventArgs args = new ReceiveEventArgs();
-                    args.RecStr =recvStr1;
+                    args.RecStr =recvStr;
                     ReceiveEvent(this, args);
                 }
 
